@@ -610,9 +610,9 @@ public class ADManager : IInitializable
     }
     IEnumerator GetLocation()
     {
-        // When the asset defines region-specific rules, Init runs at once with locationCode unset.
-        // The stored or looked-up code is used only when that list is empty.
-        if(ADLogic.LocationBasedLogic.Count != 0)
+        // Without region-specific rules, Init runs at once with DefaultLogic. With rules, the stored
+        // or looked-up code picks the logic.
+        if(ADLogic.LocationBasedLogic.Count == 0)
         {
             Init();
         }

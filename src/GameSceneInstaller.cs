@@ -10,5 +10,8 @@ public class GameSceneInstaller : ScriptableObjectInstaller<GameSceneInstaller>
         // NonLazy builds LevelManager when the container starts, rather than the first time it is
         // injected.
         Container.BindInterfacesAndSelfTo<LevelManager>().AsSingle().NonLazy();
+
+        // LoadLevel and BlockInteractive inject the scene's GameSceneManager.
+        Container.Bind<GameSceneManager>().FromComponentInHierarchy().AsSingle();
     }
 }
