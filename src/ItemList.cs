@@ -57,13 +57,12 @@ public class ItemList : MonoBehaviour
     [Inject] private TalkingDataController tdc;
 
     /// <summary>
-    /// Pages are built once here, but the save keys are only switched in OnEnable. So this first
-    /// refresh reads the item keys even on an endings list.
+    /// Pages are built once here; OnEnable, which runs right after, picks the save keys and
+    /// refreshes them.
     /// </summary>
     void Awake(){
         string[] itemList = this.itemsListTxt.text.Split('\n');
         this.Init(itemList);
-        this.CheckUpdate();
     }
 
     /// <summary>

@@ -2,11 +2,11 @@ using UnityEngine;
 
 public class LoadScene : MonoBehaviour {
     /// <summary>
-    /// targetSceneId is not read; scene index 1 is always loaded.
+    /// The build index of the scene loaded on Start.
     /// </summary>
     public int targetSceneId = 1;
     private void Start()
     {
-        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(targetSceneId);
     }
 }

@@ -31,9 +31,7 @@ public class Xiajierxiedde : MonoBehaviour {
 
     void Update () {
         scale.x = target.localScale.x;
-        // transform.localScale.x still holds the previous frame's value here, because the new
-        // scale is assigned on the next line.
-        pos.x = 1.56f * transform.localScale.x;
+        pos.x = 1.56f * scale.x;
         transform.localScale = scale;
         transform.localPosition = pos;
 	}

@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UniRx;
 using UnityEngine;
 
@@ -55,5 +59,93 @@ public class ServiceTests
         using var again = new TestHost(saveDir: dir);
         var next = again.Host.Project.Resolve<SQLHandler>();
         Assert.Equal("CN'--", next.GetSystemData(next.SystemTitles.ADLocationCodeTitle, "none"));
+    }
+
+    [Fact]
+    public void J20_TwoChoiceMessageWaitsItsTurnAndAChoiceEndsIt()
+    {
+        using var t = new TestHost();
+        var ch = t.Host.Project.Resolve<CommandHandler>();
+        var log = new List<string>();
+        IObserver<Unit> busy = null;
+        ch.ExecuteCommand(Observable.Create<Unit>(o => { busy = o; return Disposable.Create(() => { }); }), CommandHandler.ExecuteType.AddToQueue);
+        MessageBroker.Default.Publish(new MessageManager.TwoChoiceMessage
+        {
+            Message = "保存？", ChoiceATitle = "否", ChoiceBTitle = "是", ChoiceBAction = () => log.Add("B"),
+            ExecuteType = CommandHandler.ExecuteType.AddToQueue
+        });
+        ch.ExecuteCommand(Step(log, "next"), CommandHandler.ExecuteType.AddToQueue);
+        Assert.Null(t.Host.Find("TwoChoiceMessage"));
+        busy.OnCompleted();
+        Assert.Equal("保存？", t.Get<UnityEngine.UI.Text>("TwoChoiceMessage/Message").text);
+        Assert.Equal("是", t.Get<UnityEngine.UI.Text>("TwoChoiceMessage/ChoiceB").text);
+        t.Run("click TwoChoiceMessage/ChoiceB");
+        Assert.Null(t.Host.Find("TwoChoiceMessage"));
+        Assert.Equal(new[] { "next starts", "B" }, log);
+    }
+
+    static readonly string Regions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "settings-regions.json"));
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static TcpListener StartRegionServer(int port) => RegionServer.Start(port, Path.Combine(AppContext.BaseDirectory, "ranges.txt"));
+
+    [Fact]
+    public void J17_RegionFromTheStoredCodeOrTheLookup()
+    {
+        int port = FreePort();
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+        string dir;
+        using (var t = new TestHost(Regions))
+        {
+            // The replacement is down: the dialog offers a retry.
+            t.Until(() => t.Host.Find("TwoChoiceMessage") != null);
+            Assert.Equal("网络连接失败……", t.Get<UnityEngine.UI.Text>("TwoChoiceMessage/Message").text);
+            var server = StartRegionServer(port);
+            try
+            {
+                t.Run("click TwoChoiceMessage/ChoiceB");
+                t.Until(() => t.Log.Contains("广告初始化成功"));
+            }
+            finally { server.Stop(); }
+            Assert.Contains("判断地区：CN", t.Log);
+            Assert.Contains("初始化穿山甲广告", t.Log);
+            Assert.DoesNotContain("初始化谷歌广告", t.Log);
+            var sh = t.Host.Project.Resolve<SQLHandler>();
+            Assert.Equal("CN", sh.GetSystemData(sh.SystemTitles.ADLocationCodeTitle, ""));
+            dir = t.SaveDir;
+        }
+        // The next start uses the stored code, with no request.
+        using var again = new TestHost(Regions, saveDir: dir);
+        Assert.Contains("判断地区：CN", again.Log);
+        Assert.DoesNotContain("GettingIP", again.Log);
+    }
+
+    [Fact]
+    public void J17_EachNetworkStartsOnceAndAdsGoToTheFirstReadyOne()
+    {
+        using var t = new TestHost();
+        foreach (var network in new[] { "Unity", "谷歌", "穿山甲" })
+            Assert.Single(t.Log.Split('\n'), l => l == "初始化" + network + "广告");
+        var adm = t.Host.Project.Resolve<ADManager>();
+        int rewards = 0;
+        t.Run("call - ADManager ShowBanner", "call - ADManager ShowIntersect", "call - ADManager ShowFullScreenVideo");
+        adm.ShowRewardVideo(() => rewards++);
+        adm.OnRewardVideoFinish();
+        // Banner [谷歌, Unity, 穿山甲]: no Google banner is loaded, so Unity's shows.
+        Assert.Contains("Unity Ads banner shown", t.Log);
+        Assert.Contains("Unity Ads shows interstitial", t.Log);
+        Assert.Contains("Google reward video shown", t.Log);
+        Assert.Contains("穿山甲 full-screen video shown", t.Log);
+        Assert.Equal(1, rewards);
+        t.Run("call - ADManager HideBanner");
+        Assert.Contains("Unity Ads banner hidden", t.Log);
     }
 }
