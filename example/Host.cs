@@ -94,7 +94,7 @@ public partial class Host
                     Wait(Number(w[1]));
                     break;
                 case "show":
-                    Show(Find(w[1]).transform, "");
+                    Show(Need(w[1]).transform, "");
                     break;
                 case "quit":
                     Quit = true;
@@ -115,10 +115,12 @@ public partial class Host
     object Target(string path, string component)
     {
         if (path == "-") return Scene.Resolve(typeof(ADManager).Assembly.GetType(component) ?? typeof(Engine).Assembly.GetType(component));
-        var go = Find(path) ?? throw new ArgumentException("no object at " + path);
+        var go = Need(path);
         if (component == "GameObject") return go;
         return go.GetComponents<Component>().FirstOrDefault(c => Named(c.GetType(), component)) ?? throw new ArgumentException("no " + component + " at " + path);
     }
+
+    GameObject Need(string path) => Find(path) ?? throw new ArgumentException("no object at " + path);
 
     static bool Named(Type type, string name) => type != null && (type.Name == name || Named(type.BaseType, name));
 
