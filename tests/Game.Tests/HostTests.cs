@@ -84,6 +84,13 @@ public class HostTests
         t.Run("click " + G + "setBtn", "click " + G + "tipBtn");
         Assert.True(t.Active("UICanvas/Panel/Setting"));
         Assert.True(t.Active(G + "Tips"));
+
+        // Two-digit levels keep the wide layout.
+        using var late = new TestHost();
+        StartLevel(late, 11);
+        late.Host.Frame();
+        Assert.Equal("digit11", late.Get<Image>(G + "levelText/digit").sprite.name);
+        Assert.Equal(-200, late.Host.Find(G + "levelText/第").transform.localPosition.x);
     }
 
     [Fact]

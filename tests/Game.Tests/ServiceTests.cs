@@ -129,6 +129,22 @@ public class ServiceTests
     }
 
     [Fact]
+    public void J17_AStoredCodeWithNoRuleGetsTheDefaultLogic()
+    {
+        string dir;
+        using (var t = new TestHost())
+        {
+            var sh = t.Host.Project.Resolve<SQLHandler>();
+            sh.SetSystemData(sh.SystemTitles.ADLocationCodeTitle, "US");
+            dir = t.SaveDir;
+        }
+        using var again = new TestHost(Regions, saveDir: dir);
+        Assert.Contains("判断地区：US", again.Log);
+        Assert.Contains("初始化谷歌广告", again.Log);
+        Assert.DoesNotContain("GettingIP", again.Log);
+    }
+
+    [Fact]
     public void J17_EachNetworkStartsOnceAndAdsGoToTheFirstReadyOne()
     {
         using var t = new TestHost();
