@@ -44,21 +44,22 @@ public class ServiceTests
         Assert.Contains("InvalidOperationException: failing", t.Log);
     }
 
+    /// <summary>A save folder whose system table holds the region codes given, one after the other, set through a first host.</summary>
+    static string SaveWithRegionCode(params string[] codes)
+    {
+        using var t = new TestHost();
+        var sh = t.Host.Project.Resolve<SQLHandler>();
+        Assert.Equal("none", sh.GetSystemData(sh.SystemTitles.ADLocationCodeTitle, "none"));
+        foreach (var code in codes) sh.SetSystemData(sh.SystemTitles.ADLocationCodeTitle, code);
+        return t.SaveDir;
+    }
+
     [Fact]
     public void J21_SystemDataIsKeptInSqlite()
     {
-        string dir;
-        using (var t = new TestHost())
-        {
-            var sh = t.Host.Project.Resolve<SQLHandler>();
-            Assert.Equal("none", sh.GetSystemData(sh.SystemTitles.ADLocationCodeTitle, "none"));
-            sh.SetSystemData(sh.SystemTitles.ADLocationCodeTitle, "JP");
-            sh.SetSystemData(sh.SystemTitles.ADLocationCodeTitle, "CN'--");
-            dir = t.SaveDir;
-        }
-        using var again = new TestHost(saveDir: dir);
-        var next = again.Host.Project.Resolve<SQLHandler>();
-        Assert.Equal("CN'--", next.GetSystemData(next.SystemTitles.ADLocationCodeTitle, "none"));
+        using var again = new TestHost(saveDir: SaveWithRegionCode("JP", "CN'--"));
+        var sh = again.Host.Project.Resolve<SQLHandler>();
+        Assert.Equal("CN'--", sh.GetSystemData(sh.SystemTitles.ADLocationCodeTitle, "none"));
     }
 
     [Fact]
@@ -131,14 +132,7 @@ public class ServiceTests
     [Fact]
     public void J17_AStoredCodeWithNoRuleGetsTheDefaultLogic()
     {
-        string dir;
-        using (var t = new TestHost())
-        {
-            var sh = t.Host.Project.Resolve<SQLHandler>();
-            sh.SetSystemData(sh.SystemTitles.ADLocationCodeTitle, "US");
-            dir = t.SaveDir;
-        }
-        using var again = new TestHost(Regions, saveDir: dir);
+        using var again = new TestHost(Regions, saveDir: SaveWithRegionCode("US"));
         Assert.Contains("判断地区：US", again.Log);
         Assert.Contains("初始化谷歌广告", again.Log);
         Assert.DoesNotContain("GettingIP", again.Log);
