@@ -85,7 +85,7 @@ public partial class Host
                     Engine.Mouse(w[1] == "down", new Vector3(Number(w[2]), Number(w[3])));
                     break;
                 case "drag":
-                    var dragged = Find(w[1]);
+                    var dragged = Need(w[1]);
                     foreach (var h in dragged.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(new PointerEventData { position = new Vector2(Number(w[2]), 0) });
                     foreach (var h in dragged.GetComponents<IDragHandler>()) h.OnDrag(new PointerEventData { position = new Vector2(Number(w[3]), 0) });
                     foreach (var h in dragged.GetComponents<IEndDragHandler>()) h.OnEndDrag(new PointerEventData { position = new Vector2(Number(w[3]), 0) });
@@ -136,8 +136,8 @@ public partial class Host
 
     object Arg(string s, Type type)
     {
-        if (type == typeof(Transform)) return Find(s).transform;
-        if (type == typeof(GameObject)) return Find(s);
+        if (type == typeof(Transform)) return Need(s).transform;
+        if (type == typeof(GameObject)) return Need(s);
         if (type == typeof(Vector3))
         {
             var v = s.Split(',').Select(Number).ToArray();
