@@ -90,9 +90,6 @@ public partial class Host
                     foreach (var h in dragged.GetComponents<IDragHandler>()) h.OnDrag(new PointerEventData { position = new Vector2(Number(w[3]), 0) });
                     foreach (var h in dragged.GetComponents<IEndDragHandler>()) h.OnEndDrag(new PointerEventData { position = new Vector2(Number(w[3]), 0) });
                     break;
-                case "wait":
-                    Wait(Number(w[1]));
-                    break;
                 case "show":
                     Show(Need(w[1]).transform, "");
                     break;
@@ -114,7 +111,7 @@ public partial class Host
     /// <summary>A component at PATH by its type name, the GameObject itself, or a service of the containers where PATH is "-".</summary>
     object Target(string path, string component)
     {
-        if (path == "-") return Scene.Resolve(typeof(ADManager).Assembly.GetType(component) ?? typeof(Engine).Assembly.GetType(component));
+        if (path == "-") return Scene.Resolve(typeof(ADManager).Assembly.GetType(component));
         var go = Need(path);
         if (component == "GameObject") return go;
         return go.GetComponents<Component>().FirstOrDefault(c => Named(c.GetType(), component)) ?? throw new ArgumentException("no " + component + " at " + path);
@@ -143,7 +140,6 @@ public partial class Host
             var v = s.Split(',').Select(Number).ToArray();
             return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0);
         }
-        if (type.IsEnum) return Enum.Parse(type, s);
         return Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
     }
 

@@ -52,9 +52,9 @@ public partial class Host
 
         // 游戏面板
         const string G = "UICanvas/Panel/GamePanel/";
+        Add<GamePanelManager>("UICanvas/Panel").message = AddText("UICanvas/Panel/Message");
+        Obj("UICanvas/Panel/Message", false);
         var gamePanel = Obj("UICanvas/Panel/GamePanel", false);
-        gamePanel.AddComponent<GamePanelManager>().message = AddText(G + "Message");
-        Obj(G + "Message", false);
         gamePanel.AddComponent<LoadLevel>().digits = Enumerable.Range(0, LevelCount + 1).Select(i => LoadSprite("digit" + i)).ToArray();
         AddImage(G + "levelText/digit", null);
         AddImage(G + "levelText/第", "第").transform.localPosition = new Vector3(-200, 300, 0);

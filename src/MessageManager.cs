@@ -47,7 +47,6 @@ public class MessageManager : IInitializable
         choice.AddComponent<Image>();
         choice.AddComponent<Button>().onClick.AddListener(() =>
         {
-            GameObject.Destroy(dialog);
             observer.OnNext(Unit.Default);
             observer.OnCompleted();
             action?.Invoke();

@@ -29,15 +29,6 @@ public class SoundController : MonoBehaviour
 
     public void PlaySoundEffect(AudioClip clip, bool loop, float volume)
     {
-        if (loop)
-        {
-            effectSound.clip = clip;
-            effectSound.loop = true;
-            effectSound.Play();
-        }
-        else
-        {
-            effectSound.PlayOneShot(clip, volume);
-        }
+        effectSound.PlayOneShot(clip, volume);
     }
 }

@@ -34,12 +34,7 @@ namespace DG.Tweening
             return Add(duration, k => setter(from + (endValue - from) * k));
         }
 
-        public static int Clear(bool destroy = false)
-        {
-            int n = tweens.Count;
-            tweens.Clear();
-            return n;
-        }
+        public static void Clear(bool destroy = false) => tweens.Clear();
 
         internal static Tween Add(float duration, Action<float> apply)
         {

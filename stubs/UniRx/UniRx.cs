@@ -18,17 +18,9 @@ namespace UniRx
         public static readonly Unit Default = new Unit();
     }
 
-    public struct CollectionAddEvent<T>
-    {
-        public int Index;
-        public T Value;
-    }
+    public struct CollectionAddEvent<T> { }
 
-    public struct CollectionRemoveEvent<T>
-    {
-        public int Index;
-        public T Value;
-    }
+    public struct CollectionRemoveEvent<T> { }
 
     public class ReactiveCollection<T> : Collection<T>
     {
@@ -41,14 +33,13 @@ namespace UniRx
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            added.OnNext(new CollectionAddEvent<T> { Index = index, Value = item });
+            added.OnNext(new CollectionAddEvent<T>());
         }
 
         protected override void RemoveItem(int index)
         {
-            var item = this[index];
             base.RemoveItem(index);
-            removed.OnNext(new CollectionRemoveEvent<T> { Index = index, Value = item });
+            removed.OnNext(new CollectionRemoveEvent<T>());
         }
     }
 
@@ -67,7 +58,7 @@ namespace UniRx
         public IDisposable Subscribe(IObserver<bool> observer) => subject.Subscribe(observer);
     }
 
-    public class CompositeDisposable : IDisposable
+    public class CompositeDisposable
     {
         readonly List<IDisposable> disposables = new List<IDisposable>();
         public void Add(IDisposable item) => disposables.Add(item);
@@ -78,8 +69,6 @@ namespace UniRx
             disposables.Clear();
             foreach (var d in all) d.Dispose();
         }
-
-        public void Dispose() => Clear();
     }
 
     public static class Disposable

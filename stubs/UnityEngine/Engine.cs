@@ -45,7 +45,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            if (obj is Component c) { c.gameObject.components.Remove(c); return; }
             var go = (GameObject)obj;
             if (go.destroyed) return;
             if (go.activeInHierarchy) Engine.Disable(go);
@@ -55,7 +54,7 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
-            Engine.kept.Add(target as GameObject ?? ((Component)target).gameObject);
+            Engine.kept.Add((GameObject)target);
         }
 
         public override string ToString() => name;
@@ -68,8 +67,6 @@ namespace UnityEngine
         internal bool destroyed;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -79,7 +76,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -241,7 +237,6 @@ namespace UnityEngine
     {
         readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
         public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
-        public override void Send(SendOrPostCallback d, object state) => d(state);
 
         internal void Run()
         {
@@ -276,7 +271,7 @@ namespace UnityEngine
         {
             roots.Clear(); kept.Clear(); invokes.Clear(); frameActions.Clear(); Scenes.Clear(); Context.Clear();
             pendingScene = null; mouse = null;
-            Time.time = Time.deltaTime = 0; Time.frameCount = 0;
+            Time.time = Time.deltaTime = 0;
             Input.Clear();
             DG.Tweening.DOTween.Clear();
             UniRx.MessageBroker.Default = new UniRx.MessageBroker();
@@ -304,7 +299,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             if (mouse != null) Input.Set(mouse.Value.down, mouse.Value.position);
             mouse = null;
             var behaviours = roots.ToArray().SelectMany(r => r.gameObject.GetComponentsInChildren<MonoBehaviour>())

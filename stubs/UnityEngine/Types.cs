@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float Distance(Vector2 a, Vector2 b) => (float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y));
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => ((Vector3)this).ToString();
     }
 
     public struct Vector3
@@ -29,7 +28,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object o) => o is Vector3 v && v == this;
@@ -46,7 +44,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Input
@@ -65,7 +62,7 @@ namespace UnityEngine
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
 
-    public enum SystemLanguage { Chinese, English, Japanese, ChineseSimplified, ChineseTraditional, Unknown }
+    public enum SystemLanguage { Chinese, English, Japanese, ChineseSimplified, ChineseTraditional }
 
     public static class Application
     {
@@ -106,10 +103,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public bool loop;
         public float volume = 1;
-        public void Play() => Debug.Log("♪ " + name + " plays " + clip + " at volume " + volume);
         public void PlayOneShot(AudioClip clip, float volumeScale) => Debug.Log("♪ " + name + " plays " + clip + " at volume " + volume * volumeScale);
     }
 
@@ -125,8 +119,7 @@ namespace UnityEngine
 
     public class RectOffset
     {
-        public int left, right, top, bottom;
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+        public RectOffset(int left, int right, int top, int bottom) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

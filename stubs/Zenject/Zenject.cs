@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Zenject
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field)]
     public class InjectAttribute : Attribute { }
 
     public interface IInitializable

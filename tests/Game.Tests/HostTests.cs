@@ -6,7 +6,11 @@ using UnityEngine.UI;
 public class HostTests
 {
     const string S = "UICanvas/Panel/SelectLevel/", G = "UICanvas/Panel/GamePanel/", T = G + "Tips/",
-        Items = "UICanvas/Panel/Collection/Items", I = Items + "/", B = "UICanvas/Panel/Book/", V = "UICanvas/Panel/Setting/Volume", L = "SceneCanvas/Level/";
+        Items = "UICanvas/Panel/Collection/Items", I = Items + "/", B = "UICanvas/Panel/Book/", V = "UICanvas/Panel/Setting/Volume", L = "SceneCanvas/Level/",
+        Message = "UICanvas/Panel/Message";
+
+    /// <summary>Settings with no reward video network, so that no video is ever ready.</summary>
+    static string NoVideos => TestHost.Settings(s => s.Replace("\"RewardVideoLogic\": [ \"谷歌\", \"穿山甲\", \"Unity\" ]", "\"RewardVideoLogic\": []"));
 
     static void StartLevel(TestHost t, int level) => t.Run("click " + S + "level" + level, "click " + S + "LevelPanel/start");
 
@@ -117,11 +121,11 @@ public class HostTests
         Assert.Contains("TalkingData event: 查看攻略 关卡2=1", t.Log);
         Assert.Equal(2, ES3.Load<int>("tips2"));
 
-        using var noVideos = new TestHost(TestHost.Settings(s => s.Replace("\"RewardVideoLogic\": [ \"谷歌\", \"穿山甲\", \"Unity\" ]", "\"RewardVideoLogic\": []")));
+        using var noVideos = new TestHost(NoVideos);
         StartLevel(noVideos, 1);
         noVideos.Run("call " + G + "Tips TipsManager PlayAD");
-        Assert.Equal("视频加载失败，请检查网络", noVideos.Get<Text>(G + "Message").text);
-        Assert.True(noVideos.Active(G + "Message"));
+        Assert.Equal("视频加载失败，请检查网络", noVideos.Get<Text>(Message).text);
+        Assert.True(noVideos.Active(Message));
     }
 
     [Fact]
@@ -152,6 +156,14 @@ public class HostTests
         t.Run("call UICanvas/Panel/Collection/Ends GameObject SetActive true");
         Assert.True(t.Active("UICanvas/Panel/Collection/Ends/pages/page0/item0/locked"));
         Assert.False(t.Active("UICanvas/Panel/Collection/Ends/pages/page0/item0/mask/item"));
+
+        using var noVideos = new TestHost(NoVideos, () => ES3.Save("itemislock0", 1));
+        noVideos.Run("call " + Items + " GameObject SetActive true", "click " + I + "pages/page0/item0/mask/item",
+            "click " + I + "detail/next", "click " + I + "detail/ADBtn", "click " + I + "detail/ADPanel/play");
+        Assert.Equal("广告加载失败，请检查网络", noVideos.Get<Text>(Message).text);
+        Assert.True(noVideos.Active(Message));
+        Assert.False(noVideos.Active(I + "detail/ADPanel"));
+        Assert.Equal(0, ES3.Load<int>("itemislock1", 0));
     }
 
     [Fact]
