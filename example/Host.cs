@@ -78,8 +78,9 @@ public partial class Host
                 case "set":
                     var target = Target(w[1], w[2]);
                     var field = target.GetType().GetField(w[3]);
+                    var property = target.GetType().GetProperty(w[3]);
                     if (field != null) field.SetValue(target, Arg(w[4], field.FieldType));
-                    else target.GetType().GetProperty(w[3]).SetValue(target, Arg(w[4], target.GetType().GetProperty(w[3]).PropertyType));
+                    else property.SetValue(target, Arg(w[4], property.PropertyType));
                     break;
                 case "mouse":
                     Engine.Mouse(w[1] == "down", new Vector3(Number(w[2]), Number(w[3])));

@@ -324,7 +324,7 @@ namespace UnityEngine
         internal static IDisposable OnFrame(Func<bool> f)
         {
             frameActions.Add(f);
-            return new Disposer(() => frameActions.Remove(f));
+            return UniRx.Disposable.Create(() => frameActions.Remove(f));
         }
 
         internal static void Enable(GameObject go)
@@ -359,12 +359,5 @@ namespace UnityEngine
 
         static List<GameObject> Children(GameObject go) =>
             Enumerable.Range(0, go.transform.childCount).Select(i => go.transform.GetChild(i).gameObject).ToList();
-    }
-
-    class Disposer : IDisposable
-    {
-        Action action;
-        public Disposer(Action action) { this.action = action; }
-        public void Dispose() { action?.Invoke(); action = null; }
     }
 }
