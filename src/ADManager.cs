@@ -44,29 +44,35 @@ public class ADInfo : ScriptableObject
     [SerializeField] private string GoogleAD_adUnitId_Interstitial_IOS;
     [SerializeField] private string GoogleAD_adUnitId_RewardVideo_IOS;
 
-    public string TT_AppName => TT_AppName_Android;
+#if UNITY_IOS
+    private const bool IOS = true;
+#else
+    private const bool IOS = false;
+#endif
 
-    public string TT_AdId => TT_AdId_Android;
+    public string TT_AppName => IOS ? TT_AppName_IOS : TT_AppName_Android;
 
-    public string TT_BannerCodeID => TT_BannerCodeID_Android;
+    public string TT_AdId => IOS ? TT_AdId_IOS : TT_AdId_Android;
 
-    public string TT_CubeCodeID => TT_CubeCodeID_Android;
+    public string TT_BannerCodeID => IOS ? TT_BannerCodeID_IOS : TT_BannerCodeID_Android;
 
-    public string TT_InterteristalCodeID => TT_InterteristalCodeID_Android;
+    public string TT_CubeCodeID => IOS ? TT_CubeCodeID_IOS : TT_CubeCodeID_Android;
 
-    public string TT_FullScreenVideoCodeID => TT_FullScreenVideoCodeID_Android;
+    public string TT_InterteristalCodeID => IOS ? TT_InterteristalCodeID_IOS : TT_InterteristalCodeID_Android;
 
-    public string TT_RewardVideoCodeID => TT_RewardVideoCodeID_Android;
+    public string TT_FullScreenVideoCodeID => IOS ? TT_FullScreenVideoCodeID_IOS : TT_FullScreenVideoCodeID_Android;
 
-    public string GoogleAD_appId => GoogleAD_appId_Android;
+    public string TT_RewardVideoCodeID => IOS ? TT_RewardVideoCodeID_IOS : TT_RewardVideoCodeID_Android;
 
-    public string GoogleAD_adUnitId_Banner => GoogleAD_adUnitId_Banner_Android;
+    public string GoogleAD_appId => IOS ? GoogleAD_appId_IOS : GoogleAD_appId_Android;
 
-    public string GoogleAD_adUnitId_Interstitial => GoogleAD_adUnitId_Interstitial_Android;
+    public string GoogleAD_adUnitId_Banner => IOS ? GoogleAD_adUnitId_Banner_IOS : GoogleAD_adUnitId_Banner_Android;
 
-    public string GoogleAD_adUnitId_RewardVideo => GoogleAD_adUnitId_RewardVideo_Android;
+    public string GoogleAD_adUnitId_Interstitial => IOS ? GoogleAD_adUnitId_Interstitial_IOS : GoogleAD_adUnitId_Interstitial_Android;
 
-    public string Unity_Ad_GameId => Unity_Ad_GameId_Android;
+    public string GoogleAD_adUnitId_RewardVideo => IOS ? GoogleAD_adUnitId_RewardVideo_IOS : GoogleAD_adUnitId_RewardVideo_Android;
+
+    public string Unity_Ad_GameId => IOS ? Unity_Ad_GameId_IOS : Unity_Ad_GameId_Android;
 }
 public class ADLogicInfo : ScriptableObject
 {
@@ -307,6 +313,7 @@ public class ADManager : IInitializable
         {
             GgAdsMgr.RequestBanner();
             googleBannerRequested = true;
+            showingBannerAdType = ADType.谷歌;
 
             BannerShowing = true;
             BannerLoading = false;
@@ -636,8 +643,8 @@ public class ADManager : IInitializable
 
     public async void ShowFullScreenVideo()
     {
-        // This goes straight to TTAdsMgr, with no init wait or readiness check, so it needs 穿山甲 to
-        // have been started in Init.
-        TTAdsMgr.ShowFullScreenVideoAd();
+        // This goes straight to TTAdsMgr, with no init wait or readiness check, so nothing is shown
+        // unless 穿山甲 has been started in Init.
+        TTAdsMgr?.ShowFullScreenVideoAd();
     }
 }

@@ -19,6 +19,8 @@ public class CommandHandler
     ReactiveCollection<IObservable<Unit>> ActionQueue;
     CompositeDisposable cd;
     BoolReactiveProperty suspend;
+    // 正在执行的行动，恢复时不再重复执行
+    IObservable<Unit> running;
 
     public CommandHandler() {
         suspend = new BoolReactiveProperty(false);
@@ -31,7 +33,7 @@ public class CommandHandler
         ActionQueue.ObserveAdd().Where(_ => !suspend.Value && ActionQueue.Count == 1)
         .Subscribe(_ =>
         {
-            ActionQueue[0].Subscribe().AddTo(cd);
+            (running = ActionQueue[0]).Subscribe(_ => { }, _ => { }).AddTo(cd);
         });
 
         // 删除元素且剩余行动数大于零时执行
@@ -40,13 +42,13 @@ public class CommandHandler
         {
             // Any removal starts the new head, which also fires after an Insert(0) once the
             // replaced head removes itself.
-            ActionQueue[0].Subscribe().AddTo(cd);
+            (running = ActionQueue[0]).Subscribe(_ => { }, _ => { }).AddTo(cd);
         });
 
         // 当接触暂停状态时会执行队列中的动作
-        suspend.Where(a => !a && ActionQueue.Count > 0)
+        suspend.Where(a => !a && ActionQueue.Count > 0 && ActionQueue[0] != running)
         .Subscribe(_ => {
-            ActionQueue[0].Subscribe().AddTo(cd);
+            (running = ActionQueue[0]).Subscribe(_ => { }, _ => { }).AddTo(cd);
         });
     }
 
@@ -148,7 +150,7 @@ public class CommandHandler
 
             case ExecuteType.FreeAction:
                 // Runs at once outside the queue, with no ordering and no removal.
-                observable.Subscribe();
+                observable.Subscribe(_ => { }, _ => { });
                 return;
         }
     }

@@ -288,6 +288,7 @@ public class ItemList : MonoBehaviour
             if(ES3.Load<int>(this.itemSource+this.GetItemIndex(id),0)==1){
                 //当前物品解锁
                 this.itemDetail.Find("bg/mask/Item").GetComponent<Image>().sprite = this.GetCQSprite(id);
+                this.itemDetail.Find("bg/mask/Item").transform.localScale = Vector3.one;
                 this.itemDetail.Find("TextBG/Text").GetComponent<Text>().text = endDetail[1];
                 this.itemDetail.Find("Desc/Text").GetComponent<Text>().text = endDetail[0];
                 this.itemDetail.Find("ADBtn").gameObject.SetActive(false);
@@ -374,24 +375,24 @@ public class ItemList : MonoBehaviour
     }
 
     /// <summary>
-    /// The unlock is saved right after ShowRewardVideo is called, not in its completion callback.
-    /// So state 2 is set whether or not the video is watched to the end.
+    /// The unlock is saved in ShowRewardVideo's completion callback, so state 2 is set only when
+    /// the video is watched to the end.
     /// </summary>
     public void PlayAD(Transform ADPanel){
         if(this.adm.IsRewardVideoReady){
             this.adm.ShowRewardVideo(()=>{
                 tdc.OnEvent("激励视频");
                 print("统计数据发送完成");
+                //设置已解锁状态
+                ES3.Save<int>(this.itemSource+this.GetItemIndex(this.nowItemId),2);
+                //刷新界面
+                this.ShowItemDetail(this.nowItemId);
             });
         }else{
             GamePanelManager.instance.ShowMessage("广告加载失败，请检查网络");
             ADPanel.gameObject.SetActive(false);
             return;
         }
-        //设置已解锁状态
-        ES3.Save<int>(this.itemSource+this.GetItemIndex(this.nowItemId),2);
-        //刷新界面
-        this.ShowItemDetail(this.nowItemId);
         //关闭确认面板
         ADPanel.gameObject.SetActive(false);
     }

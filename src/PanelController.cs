@@ -80,8 +80,8 @@ public class PanelController : MonoBehaviour
             // The incoming page is placed just off-screen on the right before both pages tween by
             // 640.
             items.GetChild(nowPage + 1).transform.localPosition = new Vector3(640, 0, 0);
-            items.GetChild(nowPage).DOMoveX(-640, 0.3f);
-            items.GetChild(nowPage + 1).DOMoveX(0, 0.3f);
+            items.GetChild(nowPage).DOLocalMoveX(-640, 0.3f);
+            items.GetChild(nowPage + 1).DOLocalMoveX(0, 0.3f);
             selected.DOMove(indexPage.GetChild(nowPage + 1).position, 0.3f);
             nowPage++;
         }
@@ -101,8 +101,8 @@ public class PanelController : MonoBehaviour
         {
             items.GetChild(nowPage - 1).gameObject.SetActive(true);
             items.GetChild(nowPage - 1).transform.localPosition = new Vector3(-640, 0, 0);
-            items.GetChild(nowPage).DOMoveX(640, 0.3f);
-            items.GetChild(nowPage - 1).DOMoveX(0, 0.3f);
+            items.GetChild(nowPage).DOLocalMoveX(640, 0.3f);
+            items.GetChild(nowPage - 1).DOLocalMoveX(0, 0.3f);
             selected.DOMove(indexPage.GetChild(nowPage - 1).position, 0.3f);
             nowPage--;
         }

@@ -32,7 +32,7 @@ public class TipsManager : MonoBehaviour
     {
         if (instance == null)
         {
-            instance = new TipsManager();
+            instance = FindObjectOfType<TipsManager>();
         }
         return instance;
     }

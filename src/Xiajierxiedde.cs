@@ -21,6 +21,7 @@ public class Xiajierxiedde : MonoBehaviour {
 
     void OnEnable()
     {
+        GetComponent<SpriteRenderer>().enabled = false;
         Invoke("Show", 0.1f);
     }
 

@@ -68,12 +68,6 @@ namespace DG.Tweening
             return DOTween.Add(duration, k => target.localPosition = new Vector3(from + (endValue - from) * k, target.localPosition.y, target.localPosition.z));
         }
 
-        public static Tween DOMoveX(this Transform target, float endValue, float duration)
-        {
-            float from = target.position.x;
-            return DOTween.Add(duration, k => target.position = new Vector3(from + (endValue - from) * k, target.position.y, target.position.z));
-        }
-
         public static Tween DOMove(this Transform target, Vector3 endValue, float duration)
         {
             var from = target.position;

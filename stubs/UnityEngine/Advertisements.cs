@@ -1,5 +1,5 @@
 // Stand-in for the Unity Ads network (UnityEngine.Advertisements): not the SDK, no ads. Every placement is
-// ready once initialised, and a shown ad reports Finished.
+// ready once initialised, and a shown ad reports Finished, or the result a test sets for a player who skips it.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -14,6 +14,7 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         internal static bool initialized;
+        public static ShowResult result = ShowResult.Finished;
 
         public static void Initialize(string gameId) { initialized = true; Debug.Log("Unity Ads initialised: " + gameId); }
 
@@ -24,7 +25,7 @@ namespace UnityEngine.Advertisements
         public static void Show(string placementId, ShowOptions showOptions)
         {
             Debug.Log("Unity Ads shows " + placementId);
-            showOptions?.resultCallback?.Invoke(ShowResult.Finished);
+            showOptions?.resultCallback?.Invoke(result);
         }
 
         public static class Banner

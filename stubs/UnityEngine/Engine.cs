@@ -52,6 +52,10 @@ namespace UnityEngine
             go.transform.Detach();
         }
 
+        /// <summary>The first component of the type on an active object of the loaded scenes.</summary>
+        public static T FindObjectOfType<T>() where T : Object =>
+            Engine.roots.ToArray().SelectMany(r => r.gameObject.GetComponentsInChildren<T>()).FirstOrDefault();
+
         public static void DontDestroyOnLoad(Object target)
         {
             Engine.kept.Add((GameObject)target);
@@ -276,6 +280,7 @@ namespace UnityEngine
             DG.Tweening.DOTween.Clear();
             UniRx.MessageBroker.Default = new UniRx.MessageBroker();
             UnityEngine.Advertisements.Advertisement.initialized = false;
+            UnityEngine.Advertisements.Advertisement.result = UnityEngine.Advertisements.ShowResult.Finished;
             Application.Reset();
             SynchronizationContext.SetSynchronizationContext(Context);
         }

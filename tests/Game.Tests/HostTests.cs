@@ -9,8 +9,9 @@ public class HostTests
         Items = "UICanvas/Panel/Collection/Items", I = Items + "/", B = "UICanvas/Panel/Book/", V = "UICanvas/Panel/Setting/Volume", L = "SceneCanvas/Level/",
         Message = "UICanvas/Panel/Message";
 
-    /// <summary>Settings with no reward video network, so that no video is ever ready.</summary>
-    static string NoVideos => TestHost.Settings(s => s.Replace("\"RewardVideoLogic\": [ \"谷歌\", \"穿山甲\", \"Unity\" ]", "\"RewardVideoLogic\": []"));
+    /// <summary>Settings with the given reward video networks: none, so that no video is ever ready, or Unity's, whose player may skip.</summary>
+    static string Videos(string networks) => TestHost.Settings(s => s.Replace("\"RewardVideoLogic\": [ \"谷歌\", \"穿山甲\", \"Unity\" ]", "\"RewardVideoLogic\": [" + networks + "]"));
+    static string NoVideos => Videos("");
 
     static void StartLevel(TestHost t, int level) => t.Run("click " + S + "level" + level, "click " + S + "LevelPanel/start");
 
@@ -104,6 +105,7 @@ public class HostTests
         StartLevel(t, 2);
         t.Host.Wait(1.1f);
         t.Run("click " + G + "tipBtn", "click " + T + "tipsBtn");
+        Assert.Same(t.Get<TipsManager>(G + "Tips"), TipsManager.GetInstance());
         Assert.False(t.Active(T + "hintBtn/Hint"));
         Assert.True(t.Active(T + "tipsBtn/lock"));
         t.Run("click " + T + "hintBtn", "click " + T + "lookADPanel/play");
@@ -131,7 +133,7 @@ public class HostTests
     [Fact]
     public void J8_CollectionsOfItemsAndEndings()
     {
-        using var t = new TestHost(beforeStart: () => ES3.Save("itemislock0", 1));
+        using var t = new TestHost(Videos("\"Unity\""), () => ES3.Save("itemislock0", 1));
         t.Run("call " + Items + " GameObject SetActive true");
         Assert.Equal(2, t.Host.Find(I + "index").transform.childCount);
         Assert.Equal("item0", t.Get<Image>(I + "pages/page0/item0/mask/item").sprite.name);
@@ -147,7 +149,12 @@ public class HostTests
         t.Run("click " + I + "detail/ADBtn", "click " + I + "detail/ADPanel/play");
         Assert.Equal("物品1：看广告解锁\n通关后可查看图片", t.Get<Text>(I + "detail/TextBG/Text").text);
         Assert.Equal(2, ES3.Load<int>("itemislock1"));
-        t.Run("click " + I + "detail/prev");
+        // A skipped video unlocks nothing.
+        UnityEngine.Advertisements.Advertisement.result = UnityEngine.Advertisements.ShowResult.Skipped;
+        t.Run("click " + I + "detail/next", "click " + I + "detail/ADBtn", "click " + I + "detail/ADPanel/play");
+        Assert.Equal("未解锁", t.Get<Text>(I + "detail/TextBG/Text").text);
+        Assert.Equal(0, ES3.Load<int>("itemislock2", 0));
+        t.Run("click " + I + "detail/prev", "click " + I + "detail/prev");
         Assert.Equal("item0", t.Get<Image>(I + "detail/bg/mask/Item").sprite.name);
         t.Run("click " + I + "detail/close");
         Assert.False(t.Active(I + "detail"));
@@ -170,7 +177,7 @@ public class HostTests
     public void J9_SwipeBetweenCollectionPages()
     {
         using var t = new TestHost();
-        t.Run("call " + Items + " GameObject SetActive true");
+        t.Run("set " + Items + " Transform localPosition 100,0,0", "call " + Items + " GameObject SetActive true");
         void Swipe(int from, int to)
         {
             t.Run($"mouse down {from} 300");
@@ -183,8 +190,8 @@ public class HostTests
         Swipe(500, 200);
         t.Host.Wait(0.4f);
         Assert.Equal(1, t.Get<PanelController>(Items).nowPage);
-        Assert.Equal(-640, t.Host.Find(I + "pages/page0").transform.position.x);
-        Assert.Equal(0, t.Host.Find(I + "pages/page1").transform.position.x);
+        Assert.Equal(-640, t.Host.Find(I + "pages/page0").transform.localPosition.x);
+        Assert.Equal(0, t.Host.Find(I + "pages/page1").transform.localPosition.x);
 
         var selected = t.Host.Find(I + "selected").transform;
         var start = selected.localPosition;

@@ -23,6 +23,9 @@ public class ServiceTests
         var log = new List<string>();
         IObserver<Unit> first = null;
         ch.ExecuteCommand(Observable.Create<Unit>(o => { first = o; log.Add("first starts"); return Disposable.Create(() => { }); }), CommandHandler.ExecuteType.AddToQueue);
+        // Suspending and resuming leave the running action running once.
+        ch.Suspend();
+        ch.Resume();
         ch.ExecuteCommand(Step(log, "dropped"), CommandHandler.ExecuteType.DontExecuteWhenActionExist);
         ch.ExecuteCommand(Step(log, "queued"), CommandHandler.ExecuteType.AddToQueue);
         ch.ExecuteCommand(Step(log, "next"), CommandHandler.ExecuteType.AddToQueueAsFirst);
@@ -157,5 +160,14 @@ public class ServiceTests
         Assert.Equal(1, rewards);
         t.Run("call - ADManager HideBanner");
         Assert.Contains("Unity Ads banner hidden", t.Log);
+
+        // Banner [谷歌] and no 穿山甲: the requested Google banner is the one hidden, and no full-screen video is shown.
+        using var google = new TestHost(TestHost.Settings(s => s.Replace(", \"穿山甲\"", "").Replace("[ \"谷歌\", \"Unity\" ],", "[ \"谷歌\" ],")));
+        google.Run("call - ADManager ShowBanner", "call - ADManager HideBanner", "call - ADManager ShowFullScreenVideo");
+        google.Host.Frame();
+        Assert.Contains("显示谷歌banner", google.Log);
+        Assert.Contains("Google banner hidden", google.Log);
+        Assert.DoesNotContain("Unity Ads banner hidden", google.Log);
+        Assert.DoesNotContain("Exception", google.Log);
     }
 }
