@@ -583,7 +583,7 @@ public class ADManager : IInitializable
                 // "query" node, so it depends on the order of fields in the response, not on
                 // element names. If the response has no "query" node or fewer than three children,
                 // this throws inside Do and the error dialog is offered instead of Init.
-                locationCode = nodeList.Item(0).ChildNodes[2].InnerText.ToString();
+                locationCode = nodeList.Item(0).ChildNodes[2].InnerText;
                 Debug.Log(locationCode);
                 // The code is persisted so later launches read it in GetLocation and skip both web
                 // requests.

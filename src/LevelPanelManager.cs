@@ -92,9 +92,7 @@ public class LevelPanelManager : MonoBehaviour
         levelPanel.Find("第几关").GetComponent<Text>().text = nowLevel.ToString();
         // The default "-1" splits into one element, giving 0 unlocked. Each saved entry adds one,
         // so the count equals the number of commas.
-        string ss = ES3.Load<string>("unlocked" + nowLevel, "-1");
-        string[] iii = ss.Split(',');
-        int unlocked = iii.Length - 1;
+        int unlocked = ES3.Load<string>("unlocked" + nowLevel, "-1").Split(',').Length - 1;
         int endsCount = GetEndsCount(nowLevel);
         // Clamped so the display never exceeds the total, e.g. 5 saved with 3 ends shows "3 / 3".
         levelPanel.Find("schedule").GetComponent<Text>().text = (unlocked < endsCount ? unlocked : endsCount) + " / " + endsCount;

@@ -60,12 +60,11 @@ public class PageDrag : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
     public void OnEndDrag(PointerEventData eventData)
     {
         //开始做位移动画
-        float dragX = eventData.position.x;
         oldPage = page;
         // A drag over 160 pixels turns the page; a shorter one snaps back to the current page.
         if (Mathf.Abs(eventData.position.x - x) > 160)
         {
-            if (dragX > x)
+            if (eventData.position.x > x)
             {
                 page -= 1;
                 MoveToPage();
