@@ -7,8 +7,8 @@ public class DorvorioVolumn : MonoBehaviour
         // Shows the current music volume; one slider drives both music and effects.
         this.transform.GetComponent<Slider>().value = SoundController.instance.BackgroundMusicVolume;
     }
-    public void OnSliderChange(float even){
-        Debug.Log("now volumn is: "+even);
+    public void OnSliderChange(float value){
+        Debug.Log("now volumn is: "+value);
         SoundController.instance.BackgroundMusicVolume = this.transform.GetComponent<Slider>().value;
         SoundController.instance.EffectSoundVolume = this.transform.GetComponent<Slider>().value;
         // The on/off icons swap only on a change of state: at 0 the icon turns off, above 0 it

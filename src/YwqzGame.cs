@@ -18,19 +18,19 @@ public class YwqzGame : MonoBehaviour {
     public bool isOver = false;
     public bool iscan = true;
 
-    private GameObject t;
+    private GameObject timer;
 
     public GameObject nextgo;
 
     private void Start()
     {
         UpdateSliderShow();
-        t = new GameObject("t");
+        timer = new GameObject("t");
     }
 
     private void OnDestroy()
     {
-        Destroy(t);
+        Destroy(timer);
     }
 
     /// <summary>
@@ -116,9 +116,9 @@ public class YwqzGame : MonoBehaviour {
         g1.SetActive(false);
         g2.SetActive(true);
 
-        // The tween on the empty object t only serves as a 0.5 second timer for the OnComplete
-        // callback.
-        t.transform.DOLocalMoveX(1,0.5f).OnComplete(() => {
+        // The tween on the empty timer object only serves as a 0.5 second delay for the
+        // OnComplete callback.
+        timer.transform.DOLocalMoveX(1,0.5f).OnComplete(() => {
             g2.SetActive(false);
             g1.SetActive(true);
             iscan = true;
@@ -135,14 +135,14 @@ public class YwqzGame : MonoBehaviour {
         g4.SetActive(false);
         g2.SetActive(true);
 
-        t.transform.DOLocalMoveX(1, 0.5f).OnComplete(() => {
+        timer.transform.DOLocalMoveX(1, 0.5f).OnComplete(() => {
             g2.SetActive(false);
             g4.SetActive(true);
             iscan = true;
         });
     }
 
-    private bool isgw = false;
+    private bool isTargetReset = false;
 
     private void Update()
     {
@@ -152,10 +152,10 @@ public class YwqzGame : MonoBehaviour {
             // Drains 0.1 per second, so a full bar empties in about 10 seconds without presses.
             jdv -= Time.deltaTime / 10;
 
-            // Runs once (isgw) when target first becomes active with progress above zero: kills
-            // every DOTween tween, resets progress and restores input.
-            if (target.activeSelf && !isgw) {
-                isgw = true;
+            // Runs once (isTargetReset) when target first becomes active with progress above
+            // zero: kills every DOTween tween, resets progress and restores input.
+            if (target.activeSelf && !isTargetReset) {
+                isTargetReset = true;
                 iscan = true;
                 DOTween.Clear(false);
                 jdv = 0;
