@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>The jobs of the scenes, played through the host's commands.</summary>
+/// <summary>The game's scenes, played through the host's commands.</summary>
 public class HostTests
 {
     const string S = "UICanvas/Panel/SelectLevel/", G = "UICanvas/Panel/GamePanel/", T = G + "Tips/",
@@ -16,7 +16,7 @@ public class HostTests
     static void StartLevel(TestHost t, int level) => t.Run("click " + S + "level" + level, "click " + S + "LevelPanel/start");
 
     [Fact]
-    public void J1_StartSceneLoadsTheGameScene()
+    public void StartSceneLoadsTheGameScene()
     {
         using var t = new TestHost();
         Assert.Null(t.Host.Find("StartSceneManager"));
@@ -25,7 +25,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J2_FirstLaunchShowsTheIntroOnce()
+    public void FirstLaunchShowsTheIntroOnce()
     {
         using var t = new TestHost();
         Assert.True(t.Active("UICanvas/Panel/FirstStart/Intro"));
@@ -41,7 +41,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J3_SavedLanguageWinsOverTheSystemOne()
+    public void SavedLanguageWinsOverTheSystemOne()
     {
         using var t = new TestHost(beforeStart: () => ES3.Save("sysLanguage", SystemLanguage.Japanese));
         t.Host.Wait(0.2f);
@@ -49,7 +49,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J4_LevelPanelShowsUnlockedEndsClampedToTheTotal()
+    public void LevelPanelShowsUnlockedEndsClampedToTheTotal()
     {
         using var t = new TestHost(beforeStart: () => ES3.Save("unlocked2", "-1,1,2,3,4"));
         t.Run("click " + S + "level2");
@@ -63,7 +63,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J5_StartingALevel()
+    public void StartingALevel()
     {
         using var t = new TestHost();
         StartLevel(t, 2);
@@ -76,7 +76,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J6_LevelIntroAndButtonsAfterOneSecond()
+    public void LevelIntroAndButtonsAfterOneSecond()
     {
         using var t = new TestHost();
         StartLevel(t, 3);
@@ -99,7 +99,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J7_HintsUnlockedByRewardVideos()
+    public void HintsUnlockedByRewardVideos()
     {
         using var t = new TestHost();
         StartLevel(t, 2);
@@ -131,7 +131,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J8_CollectionsOfItemsAndEndings()
+    public void CollectionsOfItemsAndEndings()
     {
         using var t = new TestHost(Videos("\"Unity\""), () => ES3.Save("itemislock0", 1));
         t.Run("call " + Items + " GameObject SetActive true");
@@ -174,7 +174,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J9_SwipeBetweenCollectionPages()
+    public void SwipeBetweenCollectionPages()
     {
         using var t = new TestHost();
         t.Run("set " + Items + " Transform localPosition 100,0,0", "call " + Items + " GameObject SetActive true");
@@ -203,7 +203,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J10_PictureBookTurnsFivePages()
+    public void PictureBookTurnsFivePages()
     {
         using var t = new TestHost();
         t.Run("call UICanvas/Panel/Book GameObject SetActive true");
@@ -226,7 +226,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J11_VolumeSliderAndMute()
+    public void VolumeSliderAndMute()
     {
         using var t = new TestHost();
         t.Run("call UICanvas/Panel/Setting GameObject SetActive true", "set " + V + " Slider value 0.4");
@@ -245,7 +245,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J12_MoreGamesOpensTheLink()
+    public void MoreGamesOpensTheLink()
     {
         using var t = new TestHost();
         t.Run("call UICanvas/Panel/Setting/MoreGame MoreGame OpenUrl");
@@ -253,7 +253,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J13_BackgroundLoops()
+    public void BackgroundLoops()
     {
         using var t = new TestHost();
         var pic1 = t.Host.Find("UICanvas/Background/pic1").transform;
@@ -265,7 +265,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J14_LevelNodeActions()
+    public void LevelNodeActions()
     {
         using var t = new TestHost();
         t.Run("call " + L + "Teach teachAction OnComplete");
@@ -288,7 +288,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J15_PressChallenge()
+    public void PressChallenge()
     {
         using var t = new TestHost();
         const string Y = L + "Ywqz";
@@ -314,7 +314,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J16_SpriteFollowsTheTargetScale()
+    public void SpriteFollowsTheTargetScale()
     {
         using var t = new TestHost();
         Assert.True(t.Get<SpriteRenderer>(L + "Xiajierxiedde").enabled);
@@ -326,7 +326,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J19_LoadSceneLoadsItsTargetScene()
+    public void LoadSceneLoadsItsTargetScene()
     {
         using var t = new TestHost();
         t.Run("call ReturnToStart GameObject SetActive true");

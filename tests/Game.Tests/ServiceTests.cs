@@ -16,7 +16,7 @@ public class ServiceTests
         }).DoOnSubscribe(() => { if (fail) throw new InvalidOperationException(name); });
 
     [Fact]
-    public void J18_CommandQueueRunsEachExecuteTypeAndSuspends()
+    public void CommandQueueRunsEachExecuteTypeAndSuspends()
     {
         using var t = new TestHost();
         var ch = t.Host.Project.Resolve<CommandHandler>();
@@ -58,7 +58,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void J21_SystemDataIsKeptInSqlite()
+    public void SystemDataIsKeptInSqlite()
     {
         using var again = new TestHost(saveDir: SaveWithRegionCode("JP", "CN'--"));
         var sh = again.Host.Project.Resolve<SQLHandler>();
@@ -66,7 +66,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void J20_TwoChoiceMessageWaitsItsTurnAndAChoiceEndsIt()
+    public void TwoChoiceMessageWaitsItsTurnAndAChoiceEndsIt()
     {
         using var t = new TestHost();
         var ch = t.Host.Project.Resolve<CommandHandler>();
@@ -102,7 +102,7 @@ public class ServiceTests
     static TcpListener StartRegionServer(int port) => RegionServer.Start(port, Path.Combine(AppContext.BaseDirectory, "ranges.txt"));
 
     [Fact]
-    public void J17_RegionFromTheStoredCodeOrTheLookup()
+    public void RegionFromTheStoredCodeOrTheLookup()
     {
         int port = FreePort();
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
@@ -133,7 +133,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void J17_AStoredCodeWithNoRuleGetsTheDefaultLogic()
+    public void AStoredCodeWithNoRuleGetsTheDefaultLogic()
     {
         using var again = new TestHost(Regions, saveDir: SaveWithRegionCode("US"));
         Assert.Contains("判断地区：US", again.Log);
@@ -142,7 +142,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void J17_EachNetworkStartsOnceAndAdsGoToTheFirstReadyOne()
+    public void EachNetworkStartsOnceAndAdsGoToTheFirstReadyOne()
     {
         using var t = new TestHost();
         foreach (var network in new[] { "Unity", "谷歌", "穿山甲" })
